@@ -1,0 +1,34 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using VisuPress.Application;
+using VisuPress.Helpers;
+using VisuPress.Types;
+
+namespace MasterDataComponents
+{
+    /// <summary>
+    /// CattleType
+    /// </summary>
+    [DataContract]
+    public enum CattleType
+    {
+        /// <summary>
+        /// Cow
+        /// </summary>
+        [EnumMember]
+        [Description("Cow")]
+        Cow,
+        /// <summary>
+        /// Sheep
+        /// </summary>
+        [EnumMember]
+        [Description("Sheep")]
+        Sheep,
+        /// <summary>
+        /// Horse
+        /// </summary>
+        [EnumMember]
+        [Description("Horse")]
+        Horse,
+    }
+}
