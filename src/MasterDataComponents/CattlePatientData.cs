@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Helpers;
 using Talmevio.AppConstructionKit;
-using VisuPress.Advanced.Localization;
-using VisuPress.Log;
 using VisuPress.Logging;
 using VisuPress.Serializing;
 
@@ -317,7 +315,7 @@ namespace MasterDataComponents
                                 }
                             case "CattleUngulaC_Measuring":
                                 {
-                                    if (((CattlePatientData)tmpLoadedMasterData).CattleType == CattleType.Cattle)
+                                    if (((CattlePatientData)tmpLoadedMasterData).CattleType == CattleType.Cow)
                                     {
                                         tmpLoadedMasterData.MasterDataBaseCollection = this;
                                         tmpLoadedMasterData.IsDirty = false;
@@ -334,7 +332,7 @@ namespace MasterDataComponents
                                 }
                             default:
                                 {
-                                    if (((CattlePatientData)tmpLoadedMasterData).CattleType == CattleType.Cattle)
+                                    if (((CattlePatientData)tmpLoadedMasterData).CattleType == CattleType.Cow)
                                     {
                                         tmpLoadedMasterData.MasterDataBaseCollection = this;
                                         tmpLoadedMasterData.IsDirty = false;
@@ -537,7 +535,7 @@ namespace MasterDataComponents
                                         }
                                     case "CattleUngulaC_Measuring":
                                         {
-                                            if (((CattlePatientData)tmpExportData).CattleType == CattleType.Cattle)
+                                            if (((CattlePatientData)tmpExportData).CattleType == CattleType.Cow)
                                             {
                                                 archive.CreateEntryFromAny(tmpPatientDataFolder, System.IO.Compression.CompressionLevel.Optimal, "");
                                                 if (percentProgressedCallback != null)
@@ -552,7 +550,7 @@ namespace MasterDataComponents
                                         }
                                     default:
                                         {
-                                            if (((CattlePatientData)tmpExportData).CattleType == CattleType.Cattle)
+                                            if (((CattlePatientData)tmpExportData).CattleType == CattleType.Cow)
                                             {
                                                 archive.CreateEntryFromAny(tmpPatientDataFolder, System.IO.Compression.CompressionLevel.Optimal, "");
                                                 if (percentProgressedCallback != null)

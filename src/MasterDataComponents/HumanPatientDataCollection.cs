@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using VisuPress;
-using VisuPress.Application;
 using VisuPress.Logging;
 using System.IO;
 using Helpers;

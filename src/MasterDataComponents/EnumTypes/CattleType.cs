@@ -1,8 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using VisuPress.Application;
-using VisuPress.Helpers;
-using VisuPress.Types;
 
 namespace MasterDataComponents
 {

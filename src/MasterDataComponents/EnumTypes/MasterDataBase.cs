@@ -1,12 +1,7 @@
 using System;
 using System.Linq;
 using VisuPress;
-using VisuPress.Application;
-using VisuPress.Helpers;
 using VisuPress.Logging;
-using VisuPress.Reflection;
-using VisuPress.Synchronizing;
-using VisuPress.Versioning;
 
 namespace MasterDataComponents
 {

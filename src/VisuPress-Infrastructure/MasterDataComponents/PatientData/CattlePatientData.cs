@@ -150,6 +150,29 @@ namespace MasterDataComponents
         private System.Windows.Media.Color m_ColorValid;
         private System.Collections.Generic.List<String> m_lstInvalidProperties;
 
+        #region Constructor
+
+        /// <summary>
+        /// A new animal: new Guid, current master data version, no tags and the default image.
+        /// </summary>
+        public CattlePatientData(ref IVisuPressSettings defaultSettings) : base(ref defaultSettings)
+        {
+            m_guid = Guid.NewGuid();
+            m_Version = MasterDataComponents.Properties.Settings.Default.MasterDataVersion;
+
+            Birthday = MasterDataBase.EMPTYDATE;
+            DateOfExpireInsuranceCard = MasterDataBase.EMPTYDATE;
+
+            m_lstInvalidProperties = new System.Collections.Generic.List<String>();
+            m_ColorInvalid = System.Windows.Media.Colors.Red;
+            m_ColorValid = System.Windows.Media.Colors.Black;
+
+            TagList = new System.Collections.Generic.List<String>();
+            LoadDefaultMasterDataImage();
+        }
+
+        #endregion
+
         public async Task<CattlePatientData> Clone()
         {
             string serialized = await CustomSerializer.SerializeJson(this, true);
