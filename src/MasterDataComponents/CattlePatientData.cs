@@ -38,7 +38,7 @@ namespace MasterDataComponents
                     string tmpString = string.Format("{0:000}", i);
                     // example  AN-2021-01-29-001
                     string tmpResultToTestExists = string.Format("{0}{3}{1}{3}{2}", prefix, tmpDate, tmpString, seperator);
-                    if(! m_MasterDataCollection.Exists(it => ((HumanPatientData)it).AccountNumber.Equals(tmpResultToTestExists)))
+                    if(! m_MasterDataCollection.Exists(it => ((CattlePatientData)it).AccountNumber.Equals(tmpResultToTestExists)))
                     {
                         tmpResult = tmpResultToTestExists;
                         break;
@@ -60,7 +60,7 @@ namespace MasterDataComponents
             }
             try
             {
-                string tmpDataFolderName = dataToRecache.DataFolderName;
+                string tmpDataFolderName = dataToRecache.DataFolderPath;
                 if (await DeleteCachedDataAsync(dataToRecache))
                 {
                     MasterDataBase tmpNewCachedMasterDataBase = await LoadDataAsync(tmpDataFolderName, true);

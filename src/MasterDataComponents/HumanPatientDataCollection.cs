@@ -79,7 +79,7 @@ namespace MasterDataComponents
             }
             try
             {
-                string dataFoldername = dataToRecache.DataFolderName;
+                string dataFoldername = dataToRecache.DataFolderPath;
 
                 if (await DeleteCachedDataAsync(dataToRecache))
                 {

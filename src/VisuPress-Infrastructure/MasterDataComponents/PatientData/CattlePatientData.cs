@@ -370,6 +370,7 @@ namespace MasterDataComponents
                         }
                         Birthday = bd;
                     }
+                    NotifyValid("DateOfBirth");
                 }
                 catch (ArgumentOutOfRangeException)
                 {
