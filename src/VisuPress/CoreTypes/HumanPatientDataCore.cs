@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using Helpers;
 
 namespace VisuPress.CoreTypes
 {
@@ -293,17 +294,14 @@ namespace VisuPress.CoreTypes
 
             var generalSettings = defaultSettings.GeneralSettings;
             string dataFolderPath = Path.Combine(generalSettings.GetVisuPressDatabaseFolder(), Guid.ToString());
-            if (!Directory.Exists(dataFolderPath))
-            {
-                return;
-            }
 
             string imageFilename = new[] { ".png", ".jpg", ".jpeg" }
                 .Select(extension => generalSettings.GetVisuPressMasterDataImageFilename() + extension)
                 .FirstOrDefault(filename => File.Exists(Path.Combine(dataFolderPath, filename)));
             Links.Image = imageFilename ?? string.Empty;
 
-            if (Directory.EnumerateFiles(dataFolderPath, "*" + generalSettings.GetVisuPressRecordDataFileExtension()).Any())
+            // The same record files that HumanPatientData.GetRecordFileCount counts.
+            if (FileAndFolderHelper.GetFilesWith(dataFolderPath, "*" + generalSettings.GetVisuPressRecordDataFileExtension(), SearchOption.TopDirectoryOnly).Count > 0)
             {
                 Links.Records = dataFolderPath;
             }
