@@ -159,6 +159,7 @@ namespace MasterDataComponents
         {
             m_guid = Guid.NewGuid();
             m_Version = MasterDataComponents.Properties.Settings.Default.MasterDataVersion;
+            AccountNumber = String.Empty;
 
             Birthday = MasterDataBase.EMPTYDATE;
             DateOfExpireInsuranceCard = MasterDataBase.EMPTYDATE;
@@ -1083,7 +1084,7 @@ namespace MasterDataComponents
             }
 
             // Try to load image file
-            LoadMasterDataImageAsync();
+            _ = InitMasterDataImageAsync();
         }
 
         /// <summary>
