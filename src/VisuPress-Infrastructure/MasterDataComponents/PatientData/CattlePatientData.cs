@@ -1367,6 +1367,30 @@ namespace MasterDataComponents
             return null;
         }
 
+        /// <summary>
+        /// Loads the stored image for the masterdata file from the collection.
+        /// </summary>
+        /// <returns></returns>
+        protected override async Task<System.Windows.Media.Imaging.BitmapImage> LoadMasterDataImageAsync()
+        {
+            try
+            {
+                if (MasterDataBaseCollection == null && base.MasterDataBaseCollection != null)
+                {
+                    MasterDataBaseCollection = (CattlePatientDataCollection)base.MasterDataBaseCollection;
+                }
+                if (MasterDataBaseCollection != null)
+                {
+                    return await this.MasterDataBaseCollection.LoadImageDataAsync(this.Id);
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("LoadMasterDataImageAsync(...) failed!", ex);
+            }
+
+            return null;
+        }
 
         /// <summary>
         /// Saves the new changed image for the masterdata file.
