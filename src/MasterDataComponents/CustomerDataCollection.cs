@@ -122,13 +122,16 @@ namespace MasterDataComponents
         {
             bool bRes = false;
             Guid dataId = masterDataToDelete.Id;
-            Parallel.ForEach(m_CustomerShortInfoDataCollection, (it, state) =>
+            Parallel.ForEach(m_CustomerShortInfoDataCollection.ToList(), (it, state) =>
             {
                 if (it != null)
                 {
                     if (it.Id.CompareTo(dataId) == 0)
                     {
-                        bRes = m_CustomerShortInfoDataCollection.Remove(it);
+                        lock (m_CustomerShortInfoDataCollection)
+                        {
+                            bRes = m_CustomerShortInfoDataCollection.Remove(it) || bRes;
+                        }
                         state.Break();
                     }
                 }
@@ -311,7 +314,12 @@ namespace MasterDataComponents
                         if (m_MasterDataCollection[i].Id.CompareTo(dataId) == 0)
                         {
                             string accountNumber = ((HumanPatientData)m_MasterDataCollection[i]).AccountNumber;
-                            m_MasterDataCollection[i] = await LoadDataAsync(accountNumber, true);
+                            MasterDataBase reloadedData = await LoadDataAsync(accountNumber, true);
+                            if (reloadedData == null)
+                            {
+                                return false;
+                            }
+                            m_MasterDataCollection[i] = reloadedData;
                             return true;
                         }
                     }

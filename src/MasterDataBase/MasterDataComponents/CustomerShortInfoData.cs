@@ -22,6 +22,7 @@ namespace MasterDataComponents
         public CustomerShortInfoData(ref VisuPress.IVisuPressSettings defaultSettings, CustomerShortInfoData other) : base(ref defaultSettings)
         {
             this.ShortInfo = other.ShortInfo;
+            this.m_guid = other.m_guid;
             this.CustomerImage = other.CustomerImage;
             this.InitializeMasterData(ref defaultSettings);
        }

@@ -64,9 +64,9 @@ namespace MasterDataComponents
         {
             if (PropertyChanged != null)
             {
-                if (!m_IsDirty)
+                if (!m_IsDirty && propertyName != nameof(IsDirty))
                 {
-                    // Set dirty flag if not already set.
+                    // Set dirty flag if not already set (but not when the flag itself is cleared).
                     IsDirty = true;
                 }
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));

@@ -174,7 +174,12 @@ namespace MasterDataComponents
                     {
                         if (m_MasterDataCollection[i].Id.CompareTo(dataId) == 0)
                         {
-                            m_MasterDataCollection[i] = await LoadDataAsync(m_MasterDataCollection[i].DataFolderPath, true);
+                            MasterDataBase reloadedData = await LoadDataAsync(m_MasterDataCollection[i].DataFolderPath, true);
+                            if (reloadedData == null)
+                            {
+                                return false;
+                            }
+                            m_MasterDataCollection[i] = reloadedData;
                             return true;
                         }
                     }
@@ -345,7 +350,11 @@ namespace MasterDataComponents
                                 {
                                     continue;
                                 }
-                                entry.ExtractToFile(destinationPath, overwrite: true);
+                                // a folder entry (no file name) only needs its folder, created above
+                                if (entry.Name != "")
+                                {
+                                    entry.ExtractToFile(destinationPath, overwrite: true);
+                                }
                             }
                             if (percentProgressedCallback != null)
                             {
@@ -474,6 +483,7 @@ namespace MasterDataComponents
             set
             {
                 this.m_MasterDataTagList = value;
+                NotifyPropertyChanged(nameof(MasterDataTagList));
             }
 
             get
