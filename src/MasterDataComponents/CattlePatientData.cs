@@ -38,7 +38,7 @@ namespace MasterDataComponents
                     string tmpString = string.Format("{0:000}", i);
                     // example  AN-2021-01-29-001
                     string tmpResultToTestExists = string.Format("{0}{3}{1}{3}{2}", prefix, tmpDate, tmpString, seperator);
-                    if(! m_MasterDataCollection.Exists(it => ((CattlePatientData)it).AccountNumber.Equals(tmpResultToTestExists)))
+                    if(! m_MasterDataCollection.Exists(it => String.Equals(((CattlePatientData)it).AccountNumber, tmpResultToTestExists)))
                     {
                         tmpResult = tmpResultToTestExists;
                         break;
@@ -67,6 +67,7 @@ namespace MasterDataComponents
                     if(tmpNewCachedMasterDataBase == null)
                     {
                         await VisuPress.Logging.Logger.LogErrorAsync("RecacheDataAsync() failed! Reading : " + tmpDataFolderName + "failed!");
+                        AddData(dataToRecache);
                         return false;
                     }
                     AddData((CattlePatientData)tmpNewCachedMasterDataBase);
@@ -153,6 +154,11 @@ namespace MasterDataComponents
             catch (Exception ex)
             {
                 VisuPress.Logging.Logger.LogException("DeleteData(...) failed!", ex);
+                // the folder could not be deleted: keep its data, as above
+                if (dataToDelete is CattlePatientData && GetDataById(dataToDelete.Id) == null)
+                {
+                    AddData(dataToDelete);
+                }
                 return false;
             }
         }
@@ -288,7 +294,7 @@ namespace MasterDataComponents
                                         AddData((CattlePatientData)tmpLoadedMasterData);
                                         if (percentLoadedCallback != null)
                                         {
-                                            int perccurrent = (100 * i) / foldersCount;
+                                            int perccurrent = (100 * (i + 1)) / foldersCount;
                                             if (perccurrent > progressed)
                                                 await percentLoadedCallback(perccurrent);
                                             progressed = perccurrent;
@@ -305,7 +311,7 @@ namespace MasterDataComponents
                                         AddData((CattlePatientData)tmpLoadedMasterData);
                                         if (percentLoadedCallback != null)
                                         {
-                                            int perccurrent = (100 * i) / foldersCount;
+                                            int perccurrent = (100 * (i + 1)) / foldersCount;
                                             if (perccurrent > progressed)
                                                 await percentLoadedCallback(perccurrent);
                                             progressed = perccurrent;
@@ -322,7 +328,7 @@ namespace MasterDataComponents
                                         AddData((CattlePatientData)tmpLoadedMasterData);
                                         if (percentLoadedCallback != null)
                                         {
-                                            int perccurrent = (100 * i) / foldersCount;
+                                            int perccurrent = (100 * (i + 1)) / foldersCount;
                                             if (perccurrent > progressed)
                                                 await percentLoadedCallback(perccurrent);
                                             progressed = perccurrent;
@@ -339,7 +345,7 @@ namespace MasterDataComponents
                                         AddData((CattlePatientData)tmpLoadedMasterData);
                                         if (percentLoadedCallback != null)
                                         {
-                                            int perccurrent = (100 * i) / foldersCount;
+                                            int perccurrent = (100 * (i + 1)) / foldersCount;
                                             if (perccurrent > progressed)
                                                 await percentLoadedCallback(perccurrent);
                                             progressed = perccurrent;

@@ -60,6 +60,7 @@ namespace MasterDataComponents
                     if (tmpMasterData == null)
                     {
                         await Logger.LogErrorAsync("RecacheDataAsync() failed! Reading account with AccountNumber: " + accountNumber + " failed!");
+                        AddData(customerSpecific);
                         return false;
                     }
                     else
@@ -222,7 +223,7 @@ namespace MasterDataComponents
                         AddData(tmpMasterData);
                         if (percentLoadedCallback != null)
                         {
-                            int percNew = (100 * i) / masterDataCount;
+                            int percNew = (100 * (i + 1)) / masterDataCount;
                             if (percNew > perc)
                             {
                                 await percentLoadedCallback.Invoke(percNew);

@@ -56,7 +56,7 @@ namespace MasterDataComponents
                 {
                     string tmpNumber = $"{i:000}";
                     string tmpResult = $"{prefix}{seperator}{tmpToday}{seperator}{tmpNumber}";
-                    if (m_MasterDataCollection.Exists(it => ((HumanPatientData)it).AccountNumber.Equals(tmpResult)) == false)
+                    if (m_MasterDataCollection.Exists(it => String.Equals(((HumanPatientData)it).AccountNumber, tmpResult)) == false)
                     {
                         returnValue = tmpResult;
                         break;
@@ -87,6 +87,7 @@ namespace MasterDataComponents
                     if (tmpMasterData == null)
                     {
                         await Logger.LogErrorAsync($"{nameof(RecacheDataAsync)}() failed! Reading : " + dataFoldername + "failed!");
+                        AddData(dataToRecache);
                         return false;
                     }
 
@@ -186,6 +187,11 @@ namespace MasterDataComponents
             catch (Exception ex)
             {
                 Logger.LogException("DeleteData(...) failed!", ex);
+                // the folder could not be deleted: keep its data, as above
+                if (dataToDelete is HumanPatientData && GetDataById(dataToDelete.Id) == null)
+                {
+                    AddData(dataToDelete);
+                }
                 return false;
             }
         }
@@ -375,7 +381,7 @@ namespace MasterDataComponents
 
                     if (percentLoadedCallback != null)
                     {
-                        int percNew = 100 * (i) / (masterDataFoldersCount);
+                        int percNew = 100 * (i + 1) / (masterDataFoldersCount);
                         if (percNew > perc)
                         {
                             await percentLoadedCallback(percNew);

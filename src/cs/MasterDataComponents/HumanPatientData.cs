@@ -226,9 +226,14 @@ namespace MasterDataComponents
 
                     if (indexOfPlus == -1)
                     {
-                        // IndexOf "-"...
-                        int indexOfMinus = strConvertedDateTime.IndexOf("-");
+                        // IndexOf "-"... (after the first character, which may be the sign of the timestamp)
+                        int indexOfMinus = strConvertedDateTime.LastIndexOf("-");
                         fHandleTimestampAsNegative = true;
+                        if (indexOfMinus > 0)
+                        {
+                            // Timeoffset like "-0500": split off below like a "+0500" one, then negated
+                            indexOfPlus = indexOfMinus;
+                        }
                     }
 
                     string strOffset = "00";
@@ -538,7 +543,7 @@ namespace MasterDataComponents
         }
         public string DayOfBirth
         {
-            get { return (m_DayOfBirth == String.Empty) ? m_DayOfBirth : String.Format("{0:d2}", Convert.ToInt32(m_DayOfBirth)); }
+            get { return (m_DayOfBirth == String.Empty || !int.TryParse(m_DayOfBirth, out int number)) ? m_DayOfBirth : String.Format("{0:d2}", number); }
             set
             {
                 m_DayOfBirth = value;
@@ -565,7 +570,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -573,7 +578,7 @@ namespace MasterDataComponents
         }
         public string MonthOfBirth
         {
-            get { return (m_MonthOfBirth == String.Empty) ? m_MonthOfBirth : String.Format("{0:d2}", Convert.ToInt32(m_MonthOfBirth)); }
+            get { return (m_MonthOfBirth == String.Empty || !int.TryParse(m_MonthOfBirth, out int number)) ? m_MonthOfBirth : String.Format("{0:d2}", number); }
             set
             {
                 m_MonthOfBirth = value;
@@ -600,7 +605,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -608,7 +613,7 @@ namespace MasterDataComponents
         }
         public string YearOfBirth
         {
-            get { return (m_YearOfBirth == String.Empty) ? m_YearOfBirth : String.Format("{0:d4}", Convert.ToInt32(m_YearOfBirth)); }
+            get { return (m_YearOfBirth == String.Empty || !int.TryParse(m_YearOfBirth, out int number)) ? m_YearOfBirth : String.Format("{0:d4}", number); }
             set
             {
                 m_YearOfBirth = value;
@@ -635,7 +640,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -737,7 +742,7 @@ namespace MasterDataComponents
                 if (value == "")
                     BodyWeight = 0;
                 else
-                    BodyWeight = Convert.ToUInt16(value);
+                    BodyWeight = Convert.ToDouble(value);
 
                 NotifyPropertyChanged(nameof(BodyWeightText));
             }
@@ -796,12 +801,12 @@ namespace MasterDataComponents
             {
                 if (RemarkList != null && RemarkList.Count > 0)
                 {
-                    return (RemarkList[0].Text.Length <= 50) ? RemarkList[0].Text.Replace(Environment.NewLine, "") : RemarkList[0].Text.Replace(Environment.NewLine, "").Substring(0, 50) + "...";
+                    return (RemarkList[0].Text.Replace(Environment.NewLine, "").Length <= 50) ? RemarkList[0].Text.Replace(Environment.NewLine, "") : RemarkList[0].Text.Replace(Environment.NewLine, "").Substring(0, 50) + "...";
                 }
                 else
                 {
                     if (Remarks != null)
-                        return (m_Remarks.Length <= 50) ? m_Remarks : m_Remarks.Replace(Environment.NewLine, "").Substring(0, 50) + "...";
+                        return (m_Remarks.Replace(Environment.NewLine, "").Length <= 50) ? m_Remarks : m_Remarks.Replace(Environment.NewLine, "").Substring(0, 50) + "...";
                     else
                         return "";
                 }
@@ -847,6 +852,9 @@ namespace MasterDataComponents
                 }
 
                 NotifyPropertyChanged(nameof(DateOfExpireInsuranceCard));
+                NotifyPropertyChanged(nameof(DayOfExpiryInsuranceCard));
+                NotifyPropertyChanged(nameof(MonthOfExpiryInsuranceCard));
+                NotifyPropertyChanged(nameof(YearOfExpiryInsuranceCard));
             }
         }
         public SolidColorBrush DateOfExpiryInsuranceCard_ValidityColor
@@ -858,7 +866,7 @@ namespace MasterDataComponents
         }
         public string DayOfExpiryInsuranceCard
         {
-            get { return (m_DayOfExpiryInsuranceCard == String.Empty) ? m_DayOfExpiryInsuranceCard : String.Format("{0:d2}", Convert.ToInt32(m_DayOfExpiryInsuranceCard)); }
+            get { return (m_DayOfExpiryInsuranceCard == String.Empty || !int.TryParse(m_DayOfExpiryInsuranceCard, out int number)) ? m_DayOfExpiryInsuranceCard : String.Format("{0:d2}", number); }
             set
             {
                 m_DayOfExpiryInsuranceCard = value;
@@ -885,7 +893,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
@@ -893,7 +901,7 @@ namespace MasterDataComponents
         }
         public string MonthOfExpiryInsuranceCard
         {
-            get { return (m_MonthOfExpiryInsuranceCard == String.Empty) ? m_MonthOfExpiryInsuranceCard : String.Format("{0:d2}", Convert.ToInt32(m_MonthOfExpiryInsuranceCard)); }
+            get { return (m_MonthOfExpiryInsuranceCard == String.Empty || !int.TryParse(m_MonthOfExpiryInsuranceCard, out int number)) ? m_MonthOfExpiryInsuranceCard : String.Format("{0:d2}", number); }
             set
             {
                 m_MonthOfExpiryInsuranceCard = value;
@@ -920,7 +928,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
@@ -928,7 +936,7 @@ namespace MasterDataComponents
         }
         public string YearOfExpiryInsuranceCard
         {
-            get { return (m_YearOfExpiryInsuranceCard == String.Empty) ? m_YearOfExpiryInsuranceCard : String.Format("{0:d4}", Convert.ToInt32(m_YearOfExpiryInsuranceCard)); }
+            get { return (m_YearOfExpiryInsuranceCard == String.Empty || !int.TryParse(m_YearOfExpiryInsuranceCard, out int number)) ? m_YearOfExpiryInsuranceCard : String.Format("{0:d4}", number); }
             set
             {
                 m_YearOfExpiryInsuranceCard = value;
@@ -955,7 +963,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }

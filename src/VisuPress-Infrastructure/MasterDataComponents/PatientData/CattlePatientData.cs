@@ -344,13 +344,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_DayOfBirth == "")
+                if (m_DayOfBirth == "" || !int.TryParse(m_DayOfBirth, out int number))
                 {
                     return m_DayOfBirth;
                 }
                 else
                 {
-                    return (String.Format("{0:d2}", System.Convert.ToInt32(m_DayOfBirth)));
+                    return (String.Format("{0:d2}", number));
                 }
             }
             set
@@ -377,7 +377,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -387,13 +387,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_MonthOfBirth == "")
+                if (m_MonthOfBirth == "" || !int.TryParse(m_MonthOfBirth, out int number))
                 {
                     return m_MonthOfBirth;
                 }
                 else
                 {
-                    return (String.Format("{0:d2}", System.Convert.ToInt32(m_MonthOfBirth)));
+                    return (String.Format("{0:d2}", number));
                 }
             }
             set
@@ -420,7 +420,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -430,13 +430,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_YearOfBirth == "")
+                if (m_YearOfBirth == "" || !int.TryParse(m_YearOfBirth, out int number))
                 {
                     return m_YearOfBirth;
                 }
                 else
                 {
-                    return (String.Format("{0:d4}", System.Convert.ToInt32(m_YearOfBirth)));
+                    return (String.Format("{0:d4}", number));
                 }
             }
             set
@@ -463,7 +463,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfBirth");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfBirth");
                 }
@@ -638,7 +638,7 @@ namespace MasterDataComponents
                 }
                 else
                 {
-                    Weight = System.Convert.ToUInt16(value);
+                    Weight = System.Convert.ToDouble(value);
                 }
                 NotifyPropertyChanged("WeightText");
             }
@@ -707,7 +707,7 @@ namespace MasterDataComponents
             {
                 if (RemarkList != null && RemarkList.Count > 0)
                 {
-                    if (RemarkList[0].Text.Length <= 50)
+                    if (RemarkList[0].Text.Replace(System.Environment.NewLine, "").Length <= 50)
                     {
                         return RemarkList[0].Text.Replace(System.Environment.NewLine, "");
                     }
@@ -718,7 +718,7 @@ namespace MasterDataComponents
                 }
                 else if (Remarks!=null)
                 {
-                    if (m_Remarks.Length <= 50)
+                    if (m_Remarks.Replace(System.Environment.NewLine, "").Length <= 50)
                     {
                         return m_Remarks;
                     }
@@ -777,6 +777,9 @@ namespace MasterDataComponents
                     m_YearOfExpiryInsuranceCard = m_DateOfExpireInsuranceCard.Year.ToString();
                 }
                 NotifyPropertyChanged("DateOfExpireInsuranceCard");
+                NotifyPropertyChanged("DayOfExpiryInsuranceCard");
+                NotifyPropertyChanged("MonthOfExpiryInsuranceCard");
+                NotifyPropertyChanged("YearOfExpiryInsuranceCard");
             }
         }
         public System.Windows.Media.SolidColorBrush DateOfExpiryInsuranceCard_ValidityColor
@@ -801,13 +804,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_DayOfExpiryInsuranceCard == "")
+                if (m_DayOfExpiryInsuranceCard == "" || !int.TryParse(m_DayOfExpiryInsuranceCard, out int number))
                 {
                     return m_DayOfExpiryInsuranceCard;
                 }
                 else
                 {
-                    return (String.Format("{0:d2}", System.Convert.ToInt32(m_DayOfExpiryInsuranceCard)));
+                    return (String.Format("{0:d2}", number));
                 }
             }
             set
@@ -834,7 +837,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
@@ -844,13 +847,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_MonthOfExpiryInsuranceCard == "")
+                if (m_MonthOfExpiryInsuranceCard == "" || !int.TryParse(m_MonthOfExpiryInsuranceCard, out int number))
                 {
                     return m_MonthOfExpiryInsuranceCard;
                 }
                 else
                 {
-                    return (String.Format("{0:d2}", System.Convert.ToInt32(m_MonthOfExpiryInsuranceCard)));
+                    return (String.Format("{0:d2}", number));
                 }
             }
             set
@@ -877,7 +880,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
@@ -887,13 +890,13 @@ namespace MasterDataComponents
         {
             get
             {
-                if (m_YearOfExpiryInsuranceCard == "")
+                if (m_YearOfExpiryInsuranceCard == "" || !int.TryParse(m_YearOfExpiryInsuranceCard, out int number))
                 {
                     return m_YearOfExpiryInsuranceCard;
                 }
                 else
                 {
-                    return (String.Format("{0:d4}", System.Convert.ToInt32(m_YearOfExpiryInsuranceCard)));
+                    return (String.Format("{0:d4}", number));
                 }
             }
             set
@@ -920,7 +923,7 @@ namespace MasterDataComponents
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is OverflowException)
                 {
                     NotifyInvalid("DateOfExpiryInsuranceCard");
                 }
@@ -1310,12 +1313,12 @@ namespace MasterDataComponents
                     {
                         case (int)PatientGender.male:
                             {
-                                defaultImageFile = "StallionDefaultImage.png";
+                                defaultImageFile = (CattleType == CattleType.Horse) ? "StallionDefaultImage.png" : (CattleType == CattleType.Sheep) ? "RamDefaultImage.png" : "BullDefaultImage.png";
                                 break;
                             }
                         case (int)PatientGender.female:
                             {
-                                defaultImageFile = "MareDefaultImage.png";
+                                defaultImageFile = (CattleType == CattleType.Horse) ? "MareDefaultImage.png" : (CattleType == CattleType.Sheep) ? "SheepDefaultImage.png" : "CowDefaultImage.png";
                                 break;
                             }
                     }
