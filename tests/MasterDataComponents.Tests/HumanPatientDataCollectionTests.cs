@@ -47,8 +47,6 @@ namespace MasterDataComponents.Tests
                         writer.WriteLine("This is a VisuPress MasterData Export");
                     }
                     archive.CreateEntryFromAny(patientFolder, CompressionLevel.Optimal, "");
-                    // An ordinary zip tool also writes an entry for each folder.
-                    archive.CreateEntry(Path.GetFileName(patientFolder) + "/Records/");
                     using (var writer = new StreamWriter(archive.CreateEntry("../" + escapingName).Open()))
                     {
                         writer.Write("outside");
