@@ -214,7 +214,7 @@ namespace MasterDataComponents
                     return null;
                 }
 
-                CattlePatientData tmpMasterData = new CattlePatientData(ref m_VisuPressSettings);
+                CattlePatientData tmpMasterData;
                 string tmpMasterDataFilename = GeneralSettings.GetVisuPressMasterDataFilename();
                 if ((tmpMasterDataFilename == null) || (tmpMasterDataFilename.Equals(string.Empty)))
                 {
@@ -263,7 +263,6 @@ namespace MasterDataComponents
         {
             try
             {
-                CattlePatientDataCollection tmpCollection = new CattlePatientDataCollection(ref m_VisuPressSettings);
                 // clear all data in the current collection
                 ClearAllData();
 
@@ -492,7 +491,6 @@ namespace MasterDataComponents
                 string tmpTempPath = Path.GetTempPath();
                 string tmpExportFilename = CreateExportFilename();
                 string tmpExportFilepathName = Path.Combine(tmpTempPath, tmpExportFilename);
-                string tmpArchiveFileExtension = GeneralSettings.GetVisuPressArchivDataFileExtension();
                 using (var exportZipToOpen = new FileStream(tmpExportFilepathName, FileMode.OpenOrCreate))
                 {
                     using (var archive = new System.IO.Compression.ZipArchive(exportZipToOpen, System.IO.Compression.ZipArchiveMode.Update))

@@ -156,7 +156,6 @@ namespace MasterDataComponents
             try
             {
                 HumanPatientData specificDataToDelete = (HumanPatientData)dataToDelete;
-                string accountNumber = specificDataToDelete.AccountNumber;
 
                 bool isRemovedFromCache = await DeleteCachedDataAsync(specificDataToDelete);
 
@@ -569,16 +568,14 @@ namespace MasterDataComponents
 
                         foreach (string entry in directoryList)
                         {
-                            string entryShort = Path.GetFileName(entry);
                             string visuPressMasterDataFilename = GeneralSettings.GetVisuPressMasterDataFilename();
                             if (visuPressMasterDataFilename != null && visuPressMasterDataFilename != "")
                             {
                                 string masterdataFile = Path.Combine(entry, visuPressMasterDataFilename);
                                 if (File.Exists(masterdataFile))
                                 {
-                                    HumanPatientData resultMasterData = new HumanPatientData(ref m_VisuPressSettings);
                                     HumanPatientDataCore coreDataLoaded = await CustomSerializer.LoadFromFile<HumanPatientDataCore>(masterdataFile, false, false, true);
-                                    resultMasterData = await HumanPatientData.FromCore(coreDataLoaded, m_VisuPressSettings);
+                                    HumanPatientData resultMasterData = await HumanPatientData.FromCore(coreDataLoaded, m_VisuPressSettings);
                                     if (resultMasterData == null || coreDataLoaded == null)
                                     {
                                         continue;
@@ -722,7 +719,6 @@ namespace MasterDataComponents
 
                 string exportFilename = CreateExportFilename();
                 string exportFilepathName = Path.Combine(exportPath, exportFilename);
-                string exportFileExtension = GeneralSettings.GetVisuPressArchivDataFileExtension();
 
                 List<string> customerDataFolders = new List<string>();
                 foreach (Guid exportId in lstMasterDataToExport)

@@ -281,7 +281,7 @@ namespace MasterDataComponents
                     return null;
                 }
 
-                HumanPatientData masterDataToLoad = new HumanPatientData(ref m_VisuPressSettings);
+                HumanPatientData masterDataToLoad;
 
                 var masterDataFilename = GeneralSettings.GetVisuPressMasterDataFilename();
                 if (masterDataFilename == null || masterDataFilename == "")

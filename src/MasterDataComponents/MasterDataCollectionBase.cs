@@ -422,8 +422,6 @@ namespace MasterDataComponents
                 string tempDir = Path.GetTempPath();
                 string exportFilepathName = Path.Combine(tempDir, CreateExportFilename());
 
-                string archiveExtension = this.GeneralSettings.GetVisuPressArchivDataFileExtension();
-
                 using (FileStream exportZipToOpen = new FileStream(exportFilepathName, FileMode.OpenOrCreate))
                 {
                     using (ZipArchive archive = new ZipArchive(exportZipToOpen, ZipArchiveMode.Update))
