@@ -589,22 +589,22 @@ namespace MasterDataComponents
                                     {
                                         continue;
                                     }
-                                    HumanPatientData extistingMasterData = (HumanPatientData)GetDataById(coreDataLoaded.Guid);
-                                    if(extistingMasterData != null && coreDataLoaded.AccountNumber != null && coreDataLoaded.AccountNumber != "")
+                                    HumanPatientData existingMasterData = (HumanPatientData)GetDataById(coreDataLoaded.Guid);
+                                    if(existingMasterData != null && coreDataLoaded.AccountNumber != null && coreDataLoaded.AccountNumber != "")
                                     {
-                                        if (extistingMasterData.AccountNumber.ToLower() != coreDataLoaded.AccountNumber.ToLower())
+                                        if (existingMasterData.AccountNumber.ToLower() != coreDataLoaded.AccountNumber.ToLower())
                                         {
-                                            await Logger.LogErrorAsync($"Conflict while importing of Customer (Accountnumber: {coreDataLoaded.Guid})! Existing Customer(Accountnumber: {extistingMasterData.AccountNumber}) with same internal Guid and different Accountnumber was found! Creating Clone with new internal Guid.");
+                                            await Logger.LogErrorAsync($"Conflict while importing of Customer (Accountnumber: {coreDataLoaded.Guid})! Existing Customer(Accountnumber: {existingMasterData.AccountNumber}) with same internal Guid and different Accountnumber was found! Creating Clone with new internal Guid.");
                                             coreDataLoaded.Guid = Guid.NewGuid();
                                             resultMasterData = await HumanPatientData.FromCore(coreDataLoaded, m_VisuPressSettings);
                                         }
                                     }
                                     if (coreDataLoaded.AccountNumber == null || coreDataLoaded.AccountNumber == "")
                                     {
-                                        if (extistingMasterData != null && extistingMasterData.AccountNumber != null && extistingMasterData.AccountNumber != "")
+                                        if (existingMasterData != null && existingMasterData.AccountNumber != null && existingMasterData.AccountNumber != "")
                                         {
-                                            resultMasterData.AccountNumber = extistingMasterData.AccountNumber;
-                                            coreDataLoaded.AccountNumber = extistingMasterData.AccountNumber;
+                                            resultMasterData.AccountNumber = existingMasterData.AccountNumber;
+                                            coreDataLoaded.AccountNumber = existingMasterData.AccountNumber;
                                         }
                                         else
                                         {
@@ -633,10 +633,10 @@ namespace MasterDataComponents
                                             string[] imgExtensions = new string[] { ".png", ".PNG", ".jpg", ".JPG", ".jpeg", ".JPEG", ".bmp", ".BMP" };
                                             foreach (string extension in imgExtensions)
                                             {
-                                                string imgFileWithExtention = imgFile + extension;
-                                                if (File.Exists(imgFileWithExtention))
+                                                string imgFileWithExtension = imgFile + extension;
+                                                if (File.Exists(imgFileWithExtension))
                                                 {
-                                                    BitmapImage customerImage = (BitmapImage)ImageUtil.GetImageSourceFromLocalFile(imgFileWithExtention);
+                                                    BitmapImage customerImage = (BitmapImage)ImageUtil.GetImageSourceFromLocalFile(imgFileWithExtension);
                                                     if (customerImage == null)
                                                     {
                                                         break;
@@ -776,8 +776,8 @@ namespace MasterDataComponents
                 {
                     using (ZipArchive archive = new ZipArchive(exportZipToOpen, ZipArchiveMode.Update))
                     {
-                        var demoFile = archive.CreateEntry("VPExport_MasterData");
-                        using (StreamWriter writer = new StreamWriter(demoFile.Open()))
+                        var exportMetaData = archive.CreateEntry("VPExport_MasterData");
+                        using (StreamWriter writer = new StreamWriter(exportMetaData.Open()))
                         {
                             writer.WriteLine("This is a VisuPress MasterData Export");
                         }
