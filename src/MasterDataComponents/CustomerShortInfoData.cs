@@ -188,13 +188,13 @@ namespace MasterDataComponents
 
                 switch (this.ShortInfo.Gender)
                 {
-                    case 0:
+                    case (int)EGenderType.Male:
                         sDefaultImage = "MaleDefaultImage.png";
                         break;
-                    case 1:
+                    case (int)EGenderType.Female:
                         sDefaultImage = "FemaleDefaultImage.png";
                         break;
-                    case 2:
+                    case (int)EGenderType.Other:
                         sDefaultImage = "OtherDefaultImage.png";
                         break;
                     default:

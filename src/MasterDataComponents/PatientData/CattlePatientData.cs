@@ -1102,7 +1102,7 @@ namespace MasterDataComponents
 
             if (m_Gender == -1)
             {
-                m_Gender = 0;
+                m_Gender = (int)PatientGender.male;
                 bCorrected = true;
             }
             if (m_FormOfAddress == -1)

@@ -212,7 +212,7 @@ namespace MasterDataComponents
 
             ConvertDateTimeFromCore ConvertDateTimeFrom = new ConvertDateTimeFromCore((strDateTime) =>
             {
-                DateTime dtNew = DateTime.MinValue.ToUniversalTime() + TimeSpan.FromSeconds(1);
+                DateTime dtNew = EMPTYDATE;
 
                 // Check first for older core datas...
                 if (strDateTime.Contains("/Date"))
