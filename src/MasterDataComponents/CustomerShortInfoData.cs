@@ -27,7 +27,7 @@ namespace MasterDataComponents
             this.InitializeMasterData(ref defaultSettings);
        }
  
-        internal HumanPatientDataCollection MasterDataBaseCollection { get; set; }
+        internal new HumanPatientDataCollection MasterDataBaseCollection { get; set; }
        
         public CustomerShortInfoData(ref VisuPress.IVisuPressSettings defaultSettings, CustomerShortInfo shortInfo, BitmapImage customerImage) : base(ref defaultSettings)
         {
@@ -166,11 +166,11 @@ namespace MasterDataComponents
         {
             if (this.CustomerImage != null && this.CustomerImage.StreamSource != null)
             {
-                this.LoadMasterDataImageAsync(this.CustomerImage);
+                _ = this.LoadMasterDataImageAsync(this.CustomerImage);
             }
             else
             {
-                this.LoadMasterDataImageAsync(null);
+                _ = this.LoadMasterDataImageAsync(null);
             }
         }
 

@@ -182,7 +182,7 @@ namespace MasterDataComponents
             return deserialized;
         }
 
-        internal CattlePatientDataCollection MasterDataBaseCollection { get; set; }
+        internal new CattlePatientDataCollection MasterDataBaseCollection { get; set; }
 
         #region Public properties of the porsonal data
 

@@ -468,7 +468,7 @@ namespace MasterDataComponents
             return cloneData;
         }
 
-        internal HumanPatientDataCollection MasterDataBaseCollection { get; set; } = null;
+        internal new HumanPatientDataCollection MasterDataBaseCollection { get; set; } = null;
         #endregion
         #region Data binding implementation...
 
